@@ -2,7 +2,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
-using Angle.MessageBox;
 using Angle.Tools;
 
 namespace Angle

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Canon.Common.NetWork.WVHttp;
+using Selnevel.Common.NetWork.WVHttp;
 
 namespace Angle.Control
 {

@@ -10,7 +10,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using Canon.Common.NetWork.WVHttp;
+using Selnevel.Common.NetWork.WVHttp;
 using Angle.Tools;
 using Angle.Network.WVHttp;
 using Angle.Properties;

@@ -311,7 +311,7 @@ namespace Angle.Network
         /// <param name="dataId">receive data id</param>
         /// <returns>Is receive</returns>
         //SIO受信
-        public bool ReceiveData(ref byte[] data, ref int size, int dataId)
+        public bool ReceiveData(ref byte[] data, ref int size, uint dataId)
         {
             try
             {                

@@ -2,7 +2,7 @@ namespace Angle.Tools
 {
     using System;
     using System.Text.RegularExpressions;
-    using Canon.Common.NetWork;
+    using Selnevel.Common.NetWork;
 
     /// <summary>
     /// A CheckConnectionDataValue class that provides functionality for check the connection value.

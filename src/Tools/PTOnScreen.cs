@@ -1,4 +1,4 @@
-using Canon.Common.NetWork.WVHttp;
+using Selnevel.Common.NetWork.WVHttp;
 using System;
 using System.Windows;
 

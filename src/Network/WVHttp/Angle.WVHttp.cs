@@ -1,8 +1,8 @@
 namespace Angle.Network.WVHttp
 {
 
-    using Canon.Common.NetWork;
-    using Canon.Common.NetWork.WVHttp;
+    using Selnevel.Common.NetWork;
+    using Selnevel.Common.NetWork.WVHttp;
 
     /// <summary>
     /// Angle using WV-HTTP protocol manager class

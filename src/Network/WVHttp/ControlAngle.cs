@@ -2,7 +2,7 @@ namespace Angle.Network.WVHttp
 {
     using System;
     using System.ComponentModel;
-    using Canon.Common.NetWork;
+    using Selnevel.Common.NetWork;
 
     /// <summary>
     /// Control angle class

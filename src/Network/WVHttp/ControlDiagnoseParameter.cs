@@ -1,6 +1,6 @@
 namespace Angle.Network.WVHttp
 {
-    using Canon.Common.NetWork;
+    using Selnevel.Common.NetWork;
 
     /// <summary>
     /// Control diagnose parameter class
