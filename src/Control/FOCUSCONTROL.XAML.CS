@@ -278,12 +278,12 @@ namespace Angle.Control
 
 		private void Control_Button_Far_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			this.ControlManualFocus(ControlCameraParameter.FocusMode.FocusNear);
+			this.ControlManualFocus(ControlCameraParameter.FocusMode.FocusFar);
 		}
 
 		private void Control_Button_Near_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			this.ControlManualFocus(ControlCameraParameter.FocusMode.FocusFar);
+			this.ControlManualFocus(ControlCameraParameter.FocusMode.FocusNear);
 		}
 
 		private void Control_Button_FarNear_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

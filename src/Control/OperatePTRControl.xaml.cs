@@ -958,10 +958,9 @@ namespace Angle.Control
 
                 if (cameraPositionInfo.IsZoomMinMaxFill)
                 {
-                    // Integer division: (ZoomMax - ZoomMin) / 4500 truncates before the multiply
-                    // by 100, so any zoom range under 4500 gives a speed of 0. Example: a range of
-                    // 9000 gives 9000 / 4500 * 100 = 200 per tick.
-                    zoomDirectControlSpeed = (cameraPositionInfo.ZoomMax - cameraPositionInfo.ZoomMin) / DIRECT_CONTROL_ZOOMMINTOMAX_TIME * DIRECT_CONTROL_TIME_SPAN;
+                    // Computed in double, so a range under 4500 still moves. Example: a range of
+                    // 5720 gives 5720 / 4500 * 100 = 127.1 per tick.
+                    zoomDirectControlSpeed = (double)(cameraPositionInfo.ZoomMax - cameraPositionInfo.ZoomMin) / DIRECT_CONTROL_ZOOMMINTOMAX_TIME * DIRECT_CONTROL_TIME_SPAN;
                 }
                 //_ZoomMin、_ZoomMaxもしくはISTerminologyが更新されなかった場合でもズームスライダ、デジタルズーム境界、デジタルズームの使用有無を更新する
                 Dispatcher.Invoke(DispatcherPriority.Normal, new SetControlDelegate(SetZoomControlMinMaxValue));
@@ -1789,8 +1788,7 @@ namespace Angle.Control
             double _span = (_nowCount - startAdjustPTRZTimerTickCount) / 100.0;
             adjustPan += adjustPanAmount * _span;
             adjustTilt += adjustTiltAmount * _span;
-            // Zoom is added once per tick and not scaled by _span, unlike pan and tilt.
-            adjustZoom += adjustZoomAmount;
+            adjustZoom += adjustZoomAmount * _span;
             
             SetPanTiltControlAssist();
 

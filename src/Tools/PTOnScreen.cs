@@ -155,9 +155,9 @@ namespace Angle.Tools
         /// <returns>カメラパンの垂直角度</returns>
         public int GetAngleTilt()
         {
-            // Removes the TILT_REVISION offset but compares against limits that still hold it, and
-            // wraps by a full turn the same way as pan.
-            int at = angle_tilt - TILT_REVISION;
+            // Compares in the same space as the limits, which hold TILT_REVISION, wraps by a full
+            // turn the same way as pan, and removes the offset on return.
+            int at = angle_tilt;
 
             if (at < min_cam_tilt)
             {
@@ -182,7 +182,7 @@ namespace Angle.Tools
                 }
             }
 
-            return at;
+            return at - TILT_REVISION;
 
         }
 
