@@ -1,3 +1,4 @@
+// Common: a small working replacement for the maker's shared library, written from the program's calls.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
