@@ -291,7 +291,8 @@ namespace Angle
         /// </summary>
         private void OpenSessionWorker(object sender, DoWorkEventArgs args)
         {
-            args.Result = ((WVHttpManagerForAngle)args.Argument).OpenSession();
+            WVHttpManagerForAngle wvHttpManager = (WVHttpManagerForAngle)args.Argument;
+            args.Result = wvHttpManager.OpenSession() ? wvHttpManager : null;
         }
 
         /// <summary>
@@ -300,12 +301,13 @@ namespace Angle
         private void OpenSessionWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             App app = (App)Application.Current;
-            if (app.WVHttpMan == null)
+            // Nothing to do when the camera was disconnected, or another one chosen, meanwhile.
+            if (app.WVHttpMan == null || (args.Error == null && args.Result != null && args.Result != app.WVHttpMan))
             {
                 return;
             }
 
-            if (args.Error != null || !(bool)args.Result)
+            if (args.Error != null || args.Result == null)
             {
                 WebException webException = args.Error as WebException;
                 HttpWebResponse response = (webException != null) ? webException.Response as HttpWebResponse : null;
