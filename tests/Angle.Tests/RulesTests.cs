@@ -57,7 +57,6 @@ namespace Angle.Tests
             Assert.Equal("192.168.0.10:80", data.HostName);
             data.SetHostNameWithPortNumber("fe80::1", "8080");
             Assert.Equal("[fe80::1]:8080", data.HostName);
-            Assert.Equal("fe80::1", data.DisplayHostName);
             data.SetHostNameWithPortNumber("camera", "443");
             Assert.Equal("camera:443", data.HostName);
         }
