@@ -20,12 +20,12 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// Rejects typed text that is not printable ASCII.
+        /// Rejects typed text with a character that is not allowed.
         /// </summary>
         /// <param name="e">Event data.</param>
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
-            if (!InputLimitationTextBox.IsPrintableAscii(e.Text))
+            if (!this.IsAllowed(e.Text))
             {
                 e.Handled = true;
             }
@@ -34,11 +34,21 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// Tells whether every character of the text is printable ASCII.
+        /// Tells whether a character may be typed or pasted.
+        /// </summary>
+        /// <param name="c">The character.</param>
+        /// <returns>true for printable ASCII, ' ' to '~'.</returns>
+        protected virtual bool IsAllowedCharacter(char c)
+        {
+            return ' ' <= c && c <= '~';
+        }
+
+        /// <summary>
+        /// Tells whether every character of the text may be typed or pasted.
         /// </summary>
         /// <param name="text">Text to check.</param>
-        /// <returns>true when the text is not null and all its characters are ' ' to '~'.</returns>
-        private static bool IsPrintableAscii(string text)
+        /// <returns>true when the text is not null and all its characters are allowed.</returns>
+        private bool IsAllowed(string text)
         {
             if (text == null)
             {
@@ -47,7 +57,7 @@ namespace Selnevel.Common.Control
 
             foreach (char c in text)
             {
-                if (c < ' ' || c > '~')
+                if (!this.IsAllowedCharacter(c))
                 {
                     return false;
                 }
@@ -57,13 +67,13 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// Cancels a paste whose text is not printable ASCII.
+        /// Cancels a paste with a character that is not allowed.
         /// </summary>
         /// <param name="sender">The text box.</param>
         /// <param name="e">Event data.</param>
         private void OnPasting(object sender, DataObjectPastingEventArgs e)
         {
-            if (!InputLimitationTextBox.IsPrintableAscii(e.SourceDataObject.GetData(DataFormats.UnicodeText) as string))
+            if (!this.IsAllowed(e.SourceDataObject.GetData(DataFormats.UnicodeText) as string))
             {
                 e.CancelCommand();
             }

@@ -1,6 +1,4 @@
 // Common: a small working replacement for the maker's shared library, written from the program's calls.
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace Selnevel.Common.Control
@@ -8,29 +6,16 @@ namespace Selnevel.Common.Control
     /// <summary>
     /// Text box into which only the digits '0' to '9' can be typed or pasted. Text set from code is not filtered.
     /// </summary>
-    public class NumericTextBox : TextBox
+    public class NumericTextBox : InputLimitationTextBox
     {
         /// <summary>
-        /// Initializes a new instance of the <see cref="NumericTextBox"/> class.
+        /// Tells whether a character may be typed or pasted.
         /// </summary>
-        public NumericTextBox()
+        /// <param name="c">The character.</param>
+        /// <returns>true for the digits '0' to '9'.</returns>
+        protected override bool IsAllowedCharacter(char c)
         {
-            InputMethod.SetIsInputMethodEnabled(this, false);
-            DataObject.AddPastingHandler(this, this.OnPasting);
-        }
-
-        /// <summary>
-        /// Rejects typed text that is not digits.
-        /// </summary>
-        /// <param name="e">Event data.</param>
-        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
-        {
-            if (!NumericTextBox.IsDigits(e.Text))
-            {
-                e.Handled = true;
-            }
-
-            base.OnPreviewTextInput(e);
+            return '0' <= c && c <= '9';
         }
 
         /// <summary>
@@ -45,42 +30,6 @@ namespace Selnevel.Common.Control
             }
 
             base.OnPreviewKeyDown(e);
-        }
-
-        /// <summary>
-        /// Tells whether every character of the text is a digit '0' to '9'.
-        /// </summary>
-        /// <param name="text">Text to check.</param>
-        /// <returns>true when the text is not null and all its characters are digits.</returns>
-        private static bool IsDigits(string text)
-        {
-            if (text == null)
-            {
-                return false;
-            }
-
-            foreach (char c in text)
-            {
-                if (c < '0' || c > '9')
-                {
-                    return false;
-                }
-            }
-
-            return true;
-        }
-
-        /// <summary>
-        /// Cancels a paste whose text is not digits.
-        /// </summary>
-        /// <param name="sender">The text box.</param>
-        /// <param name="e">Event data.</param>
-        private void OnPasting(object sender, DataObjectPastingEventArgs e)
-        {
-            if (!NumericTextBox.IsDigits(e.SourceDataObject.GetData(DataFormats.UnicodeText) as string))
-            {
-                e.CancelCommand();
-            }
         }
     }
 }
