@@ -1,3 +1,7 @@
+// CameraStandIn device state: part of the plain stand-in for the camera device, not the device; it
+// keeps the camera's state in memory and computes every HTTP and SIO reply from the requests it got.
+// See Camera.cs.
+
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
