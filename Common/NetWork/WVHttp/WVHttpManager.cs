@@ -144,14 +144,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                 return;
             }
 
-            try
-            {
-                new Request(this.connectionData).Send("-wvhttp-01-/close.cgi?s=" + id, null);
-            }
-            catch (Exception exception)
-            {
-                WVHttpManager.CloseErrorResponse(exception);
-            }
+            this.SendDroppingError("-wvhttp-01-/close.cgi?s=" + id);
         }
 
         #endregion
@@ -276,29 +269,11 @@ namespace Selnevel.Common.NetWork.WVHttp
             string command = "-wvhttp-01-/control.cgi?s=" + this.sessionID + query;
             if (isSync)
             {
-                try
-                {
-                    return new Request(this.connectionData).Send(command, null);
-                }
-                catch (Exception exception)
-                {
-                    WVHttpManager.CloseErrorResponse(exception);
-                    return false;
-                }
+                return this.SendDroppingError(command);
             }
 
             BackgroundWorker worker = new BackgroundWorker();
-            worker.DoWork += (sender, args) =>
-            {
-                try
-                {
-                    new Request(this.connectionData).Send(command, null);
-                }
-                catch (Exception exception)
-                {
-                    WVHttpManager.CloseErrorResponse(exception);
-                }
-            };
+            worker.DoWork += (sender, args) => this.SendDroppingError(command);
             worker.RunWorkerAsync();
             return true;
         }
@@ -360,6 +335,24 @@ namespace Selnevel.Common.NetWork.WVHttp
         }
 
         #endregion
+
+        /// <summary>
+        /// Sends a command whose reply lines are not needed; an error is dropped.
+        /// </summary>
+        /// <param name="command">Path and query after the host.</param>
+        /// <returns>true when the reply status is 200 OK; false when it is not or the request failed.</returns>
+        private bool SendDroppingError(string command)
+        {
+            try
+            {
+                return new Request(this.connectionData).Send(command, null);
+            }
+            catch (Exception exception)
+            {
+                WVHttpManager.CloseErrorResponse(exception);
+                return false;
+            }
+        }
 
         /// <summary>
         /// Closes the error reply carried by a dropped WebException so its connection is released.
