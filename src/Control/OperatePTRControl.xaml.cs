@@ -1775,12 +1775,12 @@ namespace Angle.Control
         {
             long _nowCount = Environment.TickCount;
             int _now = (int)_nowCount;
-            // Environment.TickCount wraps from int.MaxValue to negative after about 24.9 days.
-            // When the current count is below the previous one, int.MaxValue is added so the
-            // elapsed span stays positive.
+            // Environment.TickCount wraps from int.MaxValue to int.MinValue after about 24.9 days.
+            // When the current count is below the previous one, 2^32 is added so the elapsed span
+            // stays the true one.
             if (_nowCount < startAdjustPTRZTimerTickCount)
             {
-                _nowCount += int.MaxValue;
+                _nowCount += (long)uint.MaxValue + 1;
             }
             // The span is elapsed milliseconds divided by 100, one nominal timer interval. A tick
             // that arrives 150 ms late therefore adds 1.5 times the per-interval amount, so the
@@ -1875,7 +1875,7 @@ namespace Angle.Control
             int _now = (int)_nowCount;
             if (_nowCount < startAdjustPTRZTimerTickCount)
             {
-                _nowCount += int.MaxValue;
+                _nowCount += (long)uint.MaxValue + 1;
             }
             double _span = (_nowCount - startAdjustPTRZTimerTickCount) / 100.0;
             adjustRotate += adjustRotateAmount * _span;
@@ -1974,15 +1974,14 @@ namespace Angle.Control
 
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.DoWork += new DoWorkEventHandler(ClickMoveWorker);
-                worker.RunWorkerAsync(new object[] { (int)(e.GetPosition(Control_Image_Video).X), (int)(e.GetPosition(Control_Image_Video).Y) });
+                worker.RunWorkerAsync(new object[] { (int)(e.GetPosition(Control_Image_Video).X), (int)(e.GetPosition(Control_Image_Video).Y), Control_Image_Video.RenderSize });
             }
         }
         private void ClickMoveWorker(object sender, DoWorkEventArgs args)
         {
             object[] objs = args.Argument as object[];
-            // This runs on a worker thread but reads RenderSize, a UI element property. Whether
-            // that works depends on the WPF threading rules.
-            PTOnScreen _ptoOnScreen = new PTOnScreen(Control_Image_Video.RenderSize, this.cameraPositionInfo.PanMin, this.cameraPositionInfo.PanMax, this.cameraPositionInfo.TiltMin, this.cameraPositionInfo.TiltMax, this.cameraPositionInfo.RotateMin, this.cameraPositionInfo.RotateMax, this.cameraPositionInfo.ZoomMin, this.cameraPositionInfo.ZoomMax);
+            // The picture size was read on the UI thread and handed over with the click point.
+            PTOnScreen _ptoOnScreen = new PTOnScreen((Size)objs[2], this.cameraPositionInfo.PanMin, this.cameraPositionInfo.PanMax, this.cameraPositionInfo.TiltMin, this.cameraPositionInfo.TiltMax, this.cameraPositionInfo.RotateMin, this.cameraPositionInfo.RotateMax, this.cameraPositionInfo.ZoomMin, this.cameraPositionInfo.ZoomMax);
 
             int _pan = Math.Max(this.cameraPositionInfo.PanMin, this.cameraPositionInfo.Pan);
             _pan = Math.Min(this.cameraPositionInfo.PanMax, _pan);
@@ -1993,12 +1992,10 @@ namespace Angle.Control
             int _zoom = Math.Max(this.cameraPositionInfo.ZoomMin, this.cameraPositionInfo.Zoom);
             _zoom = Math.Min(this.cameraPositionInfo.ZoomMax, _zoom);
 
-            // If camera or flip setup fails, the method returns without calling
-            // SetPTRZControlEnableForClickMove(false). Only the click and convert failures restore
-            // the controls.
-            if (!_ptoOnScreen.SetCamParam(_pan, _tilt, _zoom, _rotate, this.cameraPositionInfo.ISType)) { return; }
-            if (!_ptoOnScreen.SetFlip(((App)Application.Current).IsImageFlip)) { return; }
-            if (!_ptoOnScreen.SetClickXY((int)objs[0], (int)objs[1]))
+            // Every failure below restores the controls that the click locked.
+            if (!_ptoOnScreen.SetCamParam(_pan, _tilt, _zoom, _rotate, this.cameraPositionInfo.ISType)
+                || !_ptoOnScreen.SetFlip(((App)Application.Current).IsImageFlip)
+                || !_ptoOnScreen.SetClickXY((int)objs[0], (int)objs[1]))
             {
                 if (SetPTRZControlEnableForClickMove != null)
                 {
