@@ -170,10 +170,9 @@ namespace Angle.Tools
 				}
 
 				// When there is a created message dialog, set the owner window and display location centering on the owner window
-				if (Application.Current != null)
+				// As in Show, only a loaded MainWindow can be the owner.
+				if (Application.Current != null && ((App)Application.Current).MainWindow is MainWindow && ((App)Application.Current).MainWindow.IsLoaded)
 				{
-					// Unlike Show, the owner is set without checking that MainWindow is loaded; if
-					// that fails the exception is swallowed and the dialog is never shown.
 					this.Owner = ((App)Application.Current).MainWindow;
 					this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
 				}
@@ -229,7 +228,7 @@ namespace Angle.Tools
 				this.WindowStyle = System.Windows.WindowStyle.None;
 
 				//Set the display position and owner window. Owner window is the ANGLEWindow
-				if (Application.Current != null)
+				if (Application.Current != null && ((App)Application.Current).MainWindow is MainWindow && ((App)Application.Current).MainWindow.IsLoaded)
 				{
 					this.Owner = ((App)Application.Current).MainWindow;
 					this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
