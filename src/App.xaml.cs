@@ -183,8 +183,8 @@ namespace Angle
             Process[] procList = Process.GetProcessesByName(currentProc.ProcessName);
             foreach (Process t in procList) 
             {
-                //not current process AND file name is same
-                if ((t.Id != currentProc.Id) && (string.Compare(t.MainModule.FileName, currentProc.MainModule.FileName) == 0))
+                //not current process AND same session (another user's process cannot be read) AND file name is same
+                if ((t.Id != currentProc.Id) && (t.SessionId == currentProc.SessionId) && (string.Compare(t.MainModule.FileName, currentProc.MainModule.FileName) == 0))
                 {
                     preProcess = t;
                     break;
