@@ -107,13 +107,21 @@ namespace Angle.Network
             catch (SocketException)//SocketException：例外を受けたら
             {                
                 //SocketException:setupcheckを読み込み中にカメラをリブートすると、ここにくる
+                if (this.client != null)
+                {
+                    this.client.Close();
+                }
                 this.client = null;   
                 // エラーの場合
                 return false;
             }            
             catch (Exception)//Exception:引数で渡したホスト名が不正
             {                
-                // Any failure leaves client null so the next Connect can retry.
+                // Any failure closes the socket and leaves client null so the next Connect can retry.
+                if (this.client != null)
+                {
+                    this.client.Close();
+                }
                 this.client = null;      
                 return false;
             }
