@@ -82,12 +82,12 @@ namespace Angle
             if ((this.Control_CheckBox_UseSSL.IsChecked ?? false) == true)
             {
                 //ポート番号に443
-                this.Control_TextBox_PortNumber.Text = 443.ToString();
+                this.Control_TextBox_PortNumber.Text = CheckConnectionDataValue.NORMAL_SSL_PORT_NO.ToString();
             }
             else
             {
                 //ポート番号に80
-                this.Control_TextBox_PortNumber.Text = 80.ToString();
+                this.Control_TextBox_PortNumber.Text = CheckConnectionDataValue.NORMAL_PORT_NO.ToString();
             }
         }
 

@@ -248,7 +248,7 @@ namespace Angle
                         continue;
                     }
                                     
-                    byte[] sioData = new byte[512];
+                    byte[] sioData = new byte[Network.TcpClientForSio.SIO_RECEIVE_UNIT_SIZE];
                     int dataLen = sioData.Length;
                     isSioOneCommandSuccessed = this.sioClient.ReceiveData(ref sioData, ref dataLen, PAGE_81_STATUS_ADDRESS);
 
@@ -371,7 +371,7 @@ namespace Angle
                         {
                             continue;
                         }
-                        byte[] sioData = new byte[512];
+                        byte[] sioData = new byte[Network.TcpClientForSio.SIO_RECEIVE_UNIT_SIZE];
                         int dataLen = sioData.Length;
                         isSioOneCommandSuccessed = this.sioClient.ReceiveData(ref sioData, ref dataLen, PAGE_F8_STATUS_ADDRESS);
                         // The zoom position is read big-endian from bytes 18 and 19 of page F8,
@@ -388,14 +388,14 @@ namespace Angle
                         {
                             // When the converter cannot map this zoom and light, the default
                             // compensation value 35 is used instead of failing the save.
-                            this.compensationValue = 35;
+                            this.compensationValue = Tools.DayNightFocusCompensation.DEFAULT_COMPENSATION_VALUE;
                         }
                     }
                     else
                     {
                         // Not Controlled and One Shot AF always write the default compensation
                         // value 35.
-                        this.compensationValue = 35;
+                        this.compensationValue = Tools.DayNightFocusCompensation.DEFAULT_COMPENSATION_VALUE;
                     }
 
                     // This condition reduces to M series or China-spec; inside it only M series
@@ -482,7 +482,7 @@ namespace Angle
                 //待つ200ms
                 Thread.Sleep(200);
 
-                byte[] PageData = new byte[512];
+                byte[] PageData = new byte[Network.TcpClientForSio.SIO_RECEIVE_UNIT_SIZE];
                 int dataLen = PageData.Length;
                 isSucceed = sioClient.ReceiveData(ref PageData, ref dataLen, DayNightFocusWindow.PAGE_81_STATUS_ADDRESS);//81のページの返信データ
                 if (!isSucceed)

@@ -20,7 +20,7 @@ namespace Angle
 
             // Message codes 1 to 26 are listed in order; code 0 is skipped, so list index i maps
             // to code i + 1.
-            for (int i = 1; i < 27; ++i)
+            for (int i = 1; i < (int)AngleMessageManager.MessageCode.End; ++i)
             {
                 this.Control_ListBox.Items.Add((string)Application.Current.FindResource(((AngleMessageManager.MessageCode)i).ToString()));
             }

@@ -362,9 +362,9 @@ namespace Angle.Control
             On2 = 2,
         }
 
-        int reversedMountPreSelectedItem = -1;
-        int digitalZoomPreSelectedItem = -1;
-        int isPreSelectedItem = -1;
+        int reversedMountPreSelectedItem = (int)ReversedMountComboboxItemOrder.NoSelect;
+        int digitalZoomPreSelectedItem = (int)DigitalZoomComboboxItemOrder.NoSelect;
+        int isPreSelectedItem = (int)ISComboboxItemOrder.NoSelect;
         /// <summary>
         /// The App setting is always updated; SetDigitalZoomUsed is raised only when the previous
         /// selection was a real item, so loading from NoSelect only syncs state.

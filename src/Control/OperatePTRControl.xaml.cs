@@ -1088,7 +1088,7 @@ namespace Angle.Control
             // Zoom is a field of view in hundredths of a degree, and zoom * PI / 36000 is half
             // that angle in radians. The horizontal radius is the sphere projection of the
             // half-width, scaled by sin(tilt), plus the row offset scaled by cos(tilt).
-            double _radius_x = Math.Abs(Math.Sin(_tilt * Math.PI / 18000.0)) * (Control_Image_Video.Width / 2.0) / Math.Sin(_zoom * Math.PI / 36000.0) + verticalPos * Math.Abs(Math.Cos(_tilt * Math.PI / 18000.0));
+            double _radius_x = Math.Abs(Math.Sin(_tilt * Math.PI / DEG_PI)) * (Control_Image_Video.Width / 2.0) / Math.Sin(_zoom * Math.PI / 36000.0) + verticalPos * Math.Abs(Math.Cos(_tilt * Math.PI / DEG_PI));
             if (_radius_x <= 0)
             {
                 path.Visibility = Visibility.Hidden;
@@ -1096,7 +1096,7 @@ namespace Angle.Control
             }
             // The vertical radius is flattened by cos(tilt). At tilt 0 it equals radius_x, and at
             // ±90 degrees it becomes a flat line.
-            double _radius_y = _radius_x * Math.Abs(Math.Cos(_tilt * Math.PI / 18000.0));
+            double _radius_y = _radius_x * Math.Abs(Math.Cos(_tilt * Math.PI / DEG_PI));
             
             path.Visibility = Visibility.Visible;
 
@@ -1126,11 +1126,11 @@ namespace Angle.Control
 
             path.Data = pathGeometry;
 
-            double _b = Control_Image_Video.Width / 2.0 / Math.Sin(_zoom / 2 * Math.PI / 18000.0);
+            double _b = Control_Image_Video.Width / 2.0 / Math.Sin(_zoom / 2 * Math.PI / DEG_PI);
             // _dashLineHeight is the part of the arc in front of the camera. When it is shorter
             // than the arc, the upper part of the stroke is drawn transparent, so only the visible
             // part of the arc is shown.
-            double _dashLineHeight = _b * Math.Cos(Math.Asin(verticalPos / _b)) * Math.Tan((9000 - Math.Abs(_tilt)) * Math.PI / 18000.0);
+            double _dashLineHeight = _b * Math.Cos(Math.Asin(verticalPos / _b)) * Math.Tan((9000 - Math.Abs(_tilt)) * Math.PI / DEG_PI);
 
             if (_dashLineHeight < path.Data.Bounds.Height)
             {
@@ -1209,7 +1209,7 @@ namespace Angle.Control
             }
             else
             {
-                return Control_Image_Video.Width / 2.0 / Math.Sin(zoom * Math.PI / 36000.0) * Math.Sin(_tilt_diff * Math.PI / 18000.0);
+                return Control_Image_Video.Width / 2.0 / Math.Sin(zoom * Math.PI / 36000.0) * Math.Sin(_tilt_diff * Math.PI / DEG_PI);
             }
         }
 

@@ -455,10 +455,10 @@ namespace Angle.Tools
                         // then horizontally on the unit sphere, so the sample is a true screen
                         // offset rather than a simple pan/tilt sum, which would distort near the
                         // zenith.
-                        RotateHorizonAngleVerticalAngle(cam_pan / (double)100, cam_tilt / (double)100, out d_angle_x, out d_angle_y, di / (double)100, dj / (double)100);
+                        RotateHorizonAngleVerticalAngle(cam_pan / (double)RESOLUTION_PER_DEGREE, cam_tilt / (double)RESOLUTION_PER_DEGREE, out d_angle_x, out d_angle_y, di / (double)RESOLUTION_PER_DEGREE, dj / (double)RESOLUTION_PER_DEGREE);
 
-                        angle_x = (int)(d_angle_x * (double)100);
-                        angle_y = (int)(d_angle_y * (double)100);
+                        angle_x = (int)(d_angle_x * RESOLUTION_PER_DEGREE);
+                        angle_y = (int)(d_angle_y * RESOLUTION_PER_DEGREE);
 
                         pan = angle_x;
                         tilt = angle_y;

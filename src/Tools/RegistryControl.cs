@@ -102,7 +102,7 @@ namespace Angle.Tools
             hostName = string.Empty;
 
             // Load port number from the registry.
-            portNo = 80.ToString();
+            portNo = CheckConnectionDataValue.NORMAL_PORT_NO.ToString();
 
             // Load user name from the registry.
             userName = string.Empty;
@@ -157,8 +157,8 @@ namespace Angle.Tools
                     // 80 for HTTP and 443 for anything else. A missing port still gives 80, even
                     // with SSL.
                     isSuccess = false;
-                    if (ssl == ConnectionData.ConnectionType.HTTP) portNo = 80.ToString();
-                    else portNo = 443.ToString();
+                    if (ssl == ConnectionData.ConnectionType.HTTP) portNo = CheckConnectionDataValue.NORMAL_PORT_NO.ToString();
+                    else portNo = CheckConnectionDataValue.NORMAL_SSL_PORT_NO.ToString();
                 }
             }
 
