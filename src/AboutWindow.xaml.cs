@@ -22,7 +22,7 @@ namespace Angle
             FileVersionInfo vInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 
         	//アイコン名,アプリ名,バージョン表記,copyright文字列の設定
-            Control_Image_AppIcon.Source = (System.Windows.Media.ImageSource)System.Windows.Media.Imaging.BitmapFrame.Create(
+            Control_Image_AppIcon.Source = System.Windows.Media.Imaging.BitmapFrame.Create(
               new System.Uri("pack://application:,,,/angle;component/Image/angle.ico"
               , UriKind.RelativeOrAbsolute));
             Control_Label_ApplicationName.Content =  (string)Application.Current.FindResource("Other_ApplicationName");

@@ -615,8 +615,6 @@ namespace Angle
         }
         private void DNSSaveWorker(object sender, DoWorkEventArgs args)
         {
-            BackgroundWorker bw1 = (BackgroundWorker)sender;
-
             try
             {
                 //保存SIO设定
@@ -802,7 +800,6 @@ namespace Angle
 
         private void DNSStopWorker(object sender, DoWorkEventArgs args)
         {
-            BackgroundWorker bw1 = (BackgroundWorker)sender;
             bool isSucceed = this.StopSioServer();
             args.Result = isSucceed;
         }

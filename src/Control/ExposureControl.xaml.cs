@@ -83,8 +83,8 @@ namespace Angle.Control
                         {
                             this.Dispatcher.Invoke((Action)delegate
                             {
-                                Control_Slider_Brightness.Minimum = int.Parse(((int[])informationArray[loop])[0].ToString());
-                                Control_Slider_Brightness.Maximum = int.Parse(((int[])informationArray[loop])[((int[])informationArray[loop]).Length - 1].ToString());
+                                Control_Slider_Brightness.Minimum = ((int[])informationArray[loop])[0];
+                                Control_Slider_Brightness.Maximum = ((int[])informationArray[loop])[((int[])informationArray[loop]).Length - 1];
 
                                 if (currentBrightness < Control_Slider_Brightness.Minimum)
                                 {

@@ -47,12 +47,12 @@ namespace Angle.Tools
         {
             // Input is in hundredths of a degree and the result is scaled by 10000 and truncated
             // toward zero; for example 9000 gives 10000.
-            return (int)(Math.Sin((double)deg100 * Math.PI / 18000.0) * (double)10000.0);
+            return (int)(Math.Sin((double)deg100 * Math.PI / 18000.0) * 10000.0);
         }
 
         private int Cos10000(int deg100)
         {
-            return (int)(Math.Cos((double)deg100 * Math.PI / 18000.0) * (double)10000.0);
+            return (int)(Math.Cos((double)deg100 * Math.PI / 18000.0) * 10000.0);
         }
 
         private int ATan100000(int val10000)
@@ -421,19 +421,19 @@ namespace Angle.Tools
 
             // The search covers ±cam_zoom/2 around the current view with a step of cam_zoom/4, so
             // the first pass tests a 5 by 5 grid; the offsets are in hundredths of a degree.
-            search_interval_pan = (int)((double)cam_zoom / (double)4.0);
-            search_interval_tilt = (int)((double)cam_zoom / (double)4.0);
-            search_start_pan = (int)((double)-cam_zoom / (double)2.0);
-            search_end_pan = (int)((double)cam_zoom / (double)2.0);
-            search_start_tilt = (int)((double)-cam_zoom / (double)2.0);
-            search_end_tilt = (int)((double)cam_zoom / (double)2.0);
+            search_interval_pan = (int)((double)cam_zoom / 4.0);
+            search_interval_tilt = (int)((double)cam_zoom / 4.0);
+            search_start_pan = (int)((double)-cam_zoom / 2.0);
+            search_end_pan = (int)((double)cam_zoom / 2.0);
+            search_start_tilt = (int)((double)-cam_zoom / 2.0);
+            search_end_tilt = (int)((double)cam_zoom / 2.0);
 
             err_check = 1;
 
             // Runs int(log2(36000) + 1) = 16 coarse-to-fine passes; each pass halves the grid
             // step, so a step that starts at cam_zoom / 4 reaches 0 well before the last pass for
             // any zoom up to 36000.
-            for (step = 0; step < ((int)((Math.Log((double)36000) / Math.Log((double)2.0)) + 1.0)); step++)
+            for (step = 0; step < ((int)((Math.Log(36000) / Math.Log(2.0)) + 1.0)); step++)
             {
                 if (search_interval_pan < 1)
                 {
@@ -500,8 +500,8 @@ namespace Angle.Tools
                 // around the best offset found so far.
                 if (err_check == 1)
                 {
-                    search_interval_pan = ((int)((double)search_interval_pan / (double)2.0));
-                    search_interval_tilt = ((int)((double)search_interval_tilt / (double)2.0));
+                    search_interval_pan = ((int)((double)search_interval_pan / 2.0));
+                    search_interval_tilt = ((int)((double)search_interval_tilt / 2.0));
                 }
                 else
                 {
@@ -510,8 +510,8 @@ namespace Angle.Tools
                     search_start_tilt = (tilt_wide_max - search_interval_tilt);
                     search_end_tilt = (tilt_wide_max + search_interval_tilt);
 
-                    search_interval_pan = ((int)((double)search_interval_pan / (double)2.0));
-                    search_interval_tilt = ((int)((double)search_interval_tilt / (double)2.0));
+                    search_interval_pan = ((int)((double)search_interval_pan / 2.0));
+                    search_interval_tilt = ((int)((double)search_interval_tilt / 2.0));
                 }
 
                 // Once both steps reach zero while the match is not yet exact, the window is reset
@@ -666,7 +666,7 @@ namespace Angle.Tools
             QuaternionData plusPole, minusPole, vectorForm, rotationMatrix, rotateMatrix;
             XYZData rotationVector = new XYZData();
 
-            THETA = THETA * Math.PI / (double)180;
+            THETA = THETA * Math.PI / 180;
 
             plusPole = new QuaternionData
             {
@@ -726,7 +726,7 @@ namespace Angle.Tools
         private XYZData PanTiltToXYZ(double pan, double tilt)
         {
             const double PI = Math.PI;
-            double theta = (double)pan / 180 * PI;
+            double theta = pan / 180 * PI;
             // Tilt is measured up from the horizon, while phi is the polar angle measured down
             // from +Z.
             double phi = PI / 2 - tilt / 180 * PI;
