@@ -181,12 +181,12 @@ namespace Angle
 
             // process list with the same name
             Process[] procList = Process.GetProcessesByName(currentProc.ProcessName);
-            foreach (Process t in procList) 
+            foreach (Process proc in procList) 
             {
                 //not current process AND same session (another user's process cannot be read) AND file name is same
-                if ((t.Id != currentProc.Id) && (t.SessionId == currentProc.SessionId) && (string.Compare(t.MainModule.FileName, currentProc.MainModule.FileName) == 0))
+                if ((proc.Id != currentProc.Id) && (proc.SessionId == currentProc.SessionId) && (string.Compare(proc.MainModule.FileName, currentProc.MainModule.FileName) == 0))
                 {
-                    preProcess = t;
+                    preProcess = proc;
                     break;
                 }
             }
@@ -235,15 +235,15 @@ namespace Angle
                         // false and the next resume shows nothing.
                         if (null != this.WVHttpMan)
                         {
-                            object[] o = new object[1];
+                            object[] disconnectArgs = new object[1];
                             // The power event can arrive off the UI thread, so the disconnect runs
-                            // on the dispatcher. The call can write its result back into o[0].
+                            // on the dispatcher. The call can write its result back into disconnectArgs[0].
                             this.Dispatcher.Invoke(
                                 this.DisconnectEvent,   //MainWindow.DisconnectCameraDelegate2
-                                o);
-                            // Anything other than a bool left in o[0] counts as "no
+                                disconnectArgs);
+                            // Anything other than a bool left in disconnectArgs[0] counts as "no
                             // direction-change message".
-                            this.isCameraMoveMessage = (o[0] is bool) ? (bool)o[0] : false;
+                            this.isCameraMoveMessage = (disconnectArgs[0] is bool) ? (bool)disconnectArgs[0] : false;
                             this.isDisconnectMessage = true;
                         }
                     }

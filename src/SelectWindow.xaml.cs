@@ -97,7 +97,7 @@ namespace Angle
 			{
 				// ShowDialog threw, but the dialog may already be on screen; close any visible
 				// window owned by this one before showing the warning.
-				EnumWindows(new EnumerateWindowsCallback(EnumerateWindowsForSaveError), 0);
+				EnumWindows(new EnumerateWindowsCallback(EnumerateWindowsForOpenError), 0);
 				((App)Application.Current).MyMessageBox.Show(Angle.Tools.AngleMessageManager.MessageCode.Warning_SpecificationFileFailedLoad);
 				return;
 			}
@@ -167,7 +167,7 @@ namespace Angle
 		/// <param name="hWnd">Target window Handle</param>
 		/// <param name="lParam">parameter</param>
 		/// <returns>0 to stop the enumeration once the dialog has been closed, otherwise 1</returns>
-		private int EnumerateWindowsForSaveError(IntPtr hWnd, int lParam)
+		private int EnumerateWindowsForOpenError(IntPtr hWnd, int lParam)
 		{
 			if (IsWindowVisible(hWnd) != 0)
 			{

@@ -109,13 +109,13 @@ namespace Angle.Control
                         }
                         if (informationArray[loop] is string)
                         {
-                            string[] temp = ((string)informationArray[loop]).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                            if (temp.Length > 0)
+                            string[] focusModeNames = ((string)informationArray[loop]).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                            if (focusModeNames.Length > 0)
                             {
-                                this.focusModeList = new FocusMode[temp.Length];
-                                for (int i = 0; i < temp.Length; i++)
+                                this.focusModeList = new FocusMode[focusModeNames.Length];
+                                for (int i = 0; i < focusModeNames.Length; i++)
                                 {
-                                    switch (temp[i])
+                                    switch (focusModeNames[i])
                                     {
                                         case "auto":
                                             this.focusModeList[i] = FocusMode.Auto;

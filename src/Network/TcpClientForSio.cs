@@ -39,26 +39,26 @@ namespace Angle.Network
         public TcpClientForSio( string hostname )
         {
             //パラメータで渡されてきたホスト名を解析して、[ コロンはポート指定で分解 ]、IPv6アドレスならばIPアドレスを[ ]で囲んで接続先のホスト名とする
-            string st = hostname;
+            string host = hostname;
 
             //コロンで区切ったホスト名からコロンを削除する
-            string[] array = st.Split(':');
+            string[] array = host.Split(':');
 
             // A bracketed host is treated as IPv6: the last colon-separated part (the port) is
             // dropped and brackets removed, e.g. "[fe80::1]:80" gives "fe80::1".
-            if (st.Contains("[") && st.Contains("]"))
+            if (host.Contains("[") && host.Contains("]"))
             {
-                st = (array.Length > 1) ? string.Join(":", array, 0, array.Length - 1) : hostname;
-                st = st.Replace("[", "");
-                st = st.Replace("]", "");
+                host = (array.Length > 1) ? string.Join(":", array, 0, array.Length - 1) : hostname;
+                host = host.Replace("[", "");
+                host = host.Replace("]", "");
                 addressFamily = AddressFamily.InterNetworkV6;
             }
             else// for ipv4
             {
-                st = (array.Length > 1) ? string.Join(string.Empty, array, 0, array.Length - 1) : st;
+                host = (array.Length > 1) ? string.Join(string.Empty, array, 0, array.Length - 1) : host;
             }
 
-            this.hostname = st;
+            this.hostname = host;
         }
         /// <summary>
         /// Create connection to camera server's port 65311 and wait to receive the status.

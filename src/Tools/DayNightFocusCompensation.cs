@@ -356,29 +356,29 @@ namespace Angle.Tools
         public bool ZoomAndLightToValue(uint zoomStep, DayNightFocusLight light, ref int value)
         {
             // 適合するテーブル設定
-            int[] mm = null;
+            int[] compensationTable = null;
             // Each correction table has one entry per entry of ZOOM_STEP_LIST, by index, so the
             // tables must keep the same length and order.
             switch (light)
             {
                 case DayNightFocusLight.Fluorescent:
-                    mm = FLUORESCENT_LIST;
+                    compensationTable = FLUORESCENT_LIST;
                     break;
                 case DayNightFocusLight.Halogen:
-                    mm = HALOGEN_LIST;
+                    compensationTable = HALOGEN_LIST;
                     break;
                 case DayNightFocusLight.Infrared_740:
-                    mm = INFRARED_740_LIST;
+                    compensationTable = INFRARED_740_LIST;
                     break;
                 case DayNightFocusLight.Infrared_850:
-                    mm = INFRARED_850_LIST;
+                    compensationTable = INFRARED_850_LIST;
                     break;
                 case DayNightFocusLight.Infrared_940:
-                    mm = INFRARED_940_LIST;
+                    compensationTable = INFRARED_940_LIST;
                     break;
             }
             // None and any value without a table give false and leave value unchanged.
-            if (null == mm)
+            if (null == compensationTable)
             {
                 return false;
             }
@@ -402,7 +402,7 @@ namespace Angle.Tools
 
                 if (ZOOM_STEP_LIST[index] == zoomStep)
                 {
-                    complement = mm[index];
+                    complement = compensationTable[index];
                     break;
                 }
 
@@ -410,7 +410,7 @@ namespace Angle.Tools
                 // final interval, where interpolation returns its own table value.
                 if ((ZOOM_STEP_LIST[index] < zoomStep) && (zoomStep <= ZOOM_STEP_LIST[index + 1]))
                 {
-                    complement = this.ComplementValue((int)zoomStep, (int)ZOOM_STEP_LIST[index], (int)ZOOM_STEP_LIST[index + 1], mm[index], mm[index + 1]);
+                    complement = this.ComplementValue((int)zoomStep, (int)ZOOM_STEP_LIST[index], (int)ZOOM_STEP_LIST[index + 1], compensationTable[index], compensationTable[index + 1]);
                     break;
                 }
             }

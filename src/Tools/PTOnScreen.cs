@@ -98,14 +98,14 @@ namespace Angle.Tools
             // can still be shown.
             cam_wide_max = max_cam_zoom / 2;
 
-            // The names look swapped, but the formula below only needs cos(w)² + sin(w)·0, which
-            // gives cos(w)² with w = cam_wide_max.
-            int s0max = this.Cos10000(this.cam_wide_max);
-            int c0max = this.Sin10000(this.cam_wide_max);
-            int s00 = this.Cos10000(0);
-            int c00 = this.Sin10000(0);
-            int ssmax = this.Cos10000(this.cam_wide_max);
-            this.dx_limit = (int)(((long)s0max * (long)s00 * (long)ssmax + (long)c0max * (long)c00 * TAN_VALUE_PRECISION) / TAN_VALUE_PRECISION / TAN_VALUE_PRECISION);
+            // The formula below is cos(w)·cos(0)·cos(w) + sin(w)·sin(0), which gives cos(w)² with
+            // w = cam_wide_max.
+            int c0max = this.Cos10000(this.cam_wide_max);
+            int s0max = this.Sin10000(this.cam_wide_max);
+            int c00 = this.Cos10000(0);
+            int s00 = this.Sin10000(0);
+            int ccmax = this.Cos10000(this.cam_wide_max);
+            this.dx_limit = (int)(((long)c0max * (long)c00 * (long)ccmax + (long)s0max * (long)s00 * TAN_VALUE_PRECISION) / TAN_VALUE_PRECISION / TAN_VALUE_PRECISION);
         }
 
         /// <summary>

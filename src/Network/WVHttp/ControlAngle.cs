@@ -140,13 +140,13 @@ namespace Angle.Network.WVHttp
                             // Analyze camera numuber
                             if (controlAngleParameterData.CameraNumber == int.MinValue)
                             {
-                                string[] cameraID = readData[0].Split(new char[] { '.' });
-                                if ((cameraID.Length >= 2) && (cameraID[0].CompareTo("c") == 0))
+                                string[] keyParts = readData[0].Split(new char[] { '.' });
+                                if ((keyParts.Length >= 2) && (keyParts[0].CompareTo("c") == 0))
                                 {
                                     // int.Parse throws on a non-numeric second segment; the
                                     // exception reaches the catch below and is reported through
                                     // Except unless a cancel was requested.
-                                    controlAngleParameterData.CameraNumber = int.Parse(cameraID[1]);
+                                    controlAngleParameterData.CameraNumber = int.Parse(keyParts[1]);
                                 }
                             }
                         }
@@ -271,10 +271,10 @@ namespace Angle.Network.WVHttp
                                 // Analyze camera numuber
                                 if (controlAngleResult.CameraNumber == int.MinValue)
                                 {
-                                    string[] cameraID = readData[0].Split(new char[] { '.' });
-                                    if ((cameraID.Length >= 2) && (cameraID[0].CompareTo("c") == 0))
+                                    string[] keyParts = readData[0].Split(new char[] { '.' });
+                                    if ((keyParts.Length >= 2) && (keyParts[0].CompareTo("c") == 0))
                                     {
-                                        controlAngleResult.CameraNumber = int.Parse(cameraID[1]);
+                                        controlAngleResult.CameraNumber = int.Parse(keyParts[1]);
                                     }
                                 }
                             }
